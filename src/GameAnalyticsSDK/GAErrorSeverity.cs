@@ -1,0 +1,15 @@
+namespace GameAnalyticsSDK
+{
+	/// <summary>
+	/// Undefined comes first, so it is the default value of an unset field.
+	/// </summary>
+	public enum GAErrorSeverity
+	{
+		Undefined,
+		Debug,
+		Info,
+		Warning,
+		Error,
+		Critical
+	}
+}
