@@ -2,18 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Dreamteck.Splines;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class JobTests : IDisposable
 {
     Scene scene;
 
     public JobTests() {
         PlayerPrefs.path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs");
         Restart(Scene.Identifier);
+    }
+
+    public void Dispose() {
+        File.Delete(PlayerPrefs.path);
     }
 
     void Restart(string appIdentifier) {
@@ -205,12 +210,12 @@ public class JobTests
 
     [Fact]
     public void EndOfSplineMovesToSplineConnectedAtPointZero() {
-        Dreamteck.Splines.SplineComputer Spline(params float[] xs) {
-            Dreamteck.Splines.SplineComputer spline = new GameObject("spline").AddComponent<Dreamteck.Splines.SplineComputer>();
+        SplineComputer Spline(params float[] xs) {
+            SplineComputer spline = new GameObject("spline").AddComponent<SplineComputer>();
             spline.points = xs.Select(x => new Vector3(x, 0, 0)).ToArray();
             return spline;
         }
-        Dreamteck.Splines.SplineComputer start = Spline(0, 100), next = Spline(100, 1100), elsewhere = Spline(0, 100, 200);
+        SplineComputer start = Spline(0, 100), next = Spline(100, 1100), elsewhere = Spline(0, 100, 200);
         start.Connect(1, elsewhere, 1);
         start.Connect(1, next, 0);
         scene.Tap();

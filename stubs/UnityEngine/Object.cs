@@ -10,7 +10,7 @@ namespace UnityEngine
         public string name;
 
         public static void Destroy(Object obj) {
-            GameObject gameObject = obj as GameObject ?? ((Component)obj).gameObject;
+            GameObject gameObject = (GameObject)obj;
             gameObject.destroyed = true;
             Engine.routines.RemoveAll(r => r.owner.gameObject == gameObject);
         }
