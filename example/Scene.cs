@@ -18,7 +18,6 @@ public class Scene
     public Player player;
     public GameManager gameManager;
     public UIManager ui;
-    public SecurityManager security;
 
     static T Add<T>(string name) where T : Component, new() {
         return new GameObject(name).AddComponent<T>();
@@ -71,9 +70,9 @@ public class Scene
         ui.ingameScoreText = Add<Text>("score");
         ui.ingameScoreText.gameObject.SetActive(false);
 
-        scene.security = Add<SecurityManager>("Security");
-        scene.security.scriptsGameObject = scene.scripts;
-        scene.security.appIdentifier = appIdentifier;
+        SecurityManager security = Add<SecurityManager>("Security");
+        security.scriptsGameObject = scene.scripts;
+        security.appIdentifier = appIdentifier;
         return scene;
     }
 
