@@ -71,9 +71,12 @@ public class GameManager : MonoBehaviour {
             // Iterates over a copy because entries are removed from blockList inside the loop.
             foreach (Block b in blockList.ToList<Block>()) {
                 double playerDist = b.splineFollower.result.percent;
+                // How far the player is past the ball round the loop. Rows are laid less than 0.1
+                // ahead, so 0.9 or more past is a ball ahead that wrapped past 1.
+                double passed = (player.follower.result.percent - playerDist + 1) % 1;
 
                 // A ball is dropped once the player is at least half the loop past it.
-                if (player.follower.result.percent >= playerDist + 0.5f) {
+                if (passed >= 0.5f && passed < 0.9f) {
                     Destroy(b.gameObject);
                     blockList.Remove(b);
                 }
@@ -148,7 +151,12 @@ public class GameManager : MonoBehaviour {
             Debug.Log(" $$$ player.follower.lastClippedPercent : " + player.follower.result.percent);
             // Spawning waits while the furthest row is more than 0.03 ahead. For example, with the
             // player at 0.40 and the last row at 0.44, this tick is skipped.
-            if (lastGeneratedPercentage > player.follower.result.percent + 0.030f) {
+            double ahead = lastGeneratedPercentage - player.follower.result.percent;
+            // A row wrapped past 1 while the player is still near the end is only a little ahead.
+            if (ahead < -0.5f) {
+                ahead++;
+            }
+            if (ahead > 0.030f) {
                 continue;
             }
 

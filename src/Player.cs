@@ -38,10 +38,6 @@ public class Player : MonoBehaviour
         List<int> fetchedConnectionPoints = new List<int>();
         SplineComputer computer = follower.computer;
         computer.GetConnectedComputers(fetchedComputers, fetchedConnectionIndices, fetchedConnectionPoints, 1.0, follower.direction, true);
-        if (fetchedComputers.Count == 0)
-        {
-            return;
-        }
         for (int i = 0; i < fetchedComputers.Count; i++)
         {
             if (fetchedConnectionPoints[i] != 0)
@@ -52,6 +48,10 @@ public class Player : MonoBehaviour
                 // Steps back so the element shifted into slot i is still checked.
                 i--;
             }
+        }
+        if (fetchedComputers.Count == 0)
+        {
+            return;
         }
         double percent = follower.result.percent;
         // The length is measured on the old spline, before the computer is swapped below.

@@ -206,6 +206,16 @@ public class JobTests : IDisposable
         Assert.DoesNotContain(first, Balls);
         Assert.True(first.gameObject.destroyed);
         Assert.Contains(last, Balls);
+
+        Block ahead = Balls[^1], behind = Balls[^2];
+        ahead.splineFollower.SetPercent(0.005);
+        behind.splineFollower.SetPercent(0.8);
+        scene.player.follower.SetPercent(0.99);
+        scene.Frame();
+        Assert.Contains(ahead, Balls);
+        scene.player.follower.SetPercent(0.3);
+        scene.Frame();
+        Assert.DoesNotContain(behind, Balls);
     }
 
     [Fact]
@@ -218,6 +228,7 @@ public class JobTests : IDisposable
         SplineComputer start = Spline(0, 100), next = Spline(100, 1100), elsewhere = Spline(0, 100, 200);
         start.Connect(1, elsewhere, 1);
         start.Connect(1, next, 0);
+        elsewhere.Connect(2, start, 1);
         scene.Tap();
         for (int i = 0; i < 10; i++) {
             scene.player.follower.computer = start;
@@ -226,6 +237,12 @@ public class JobTests : IDisposable
             Assert.Same(next, scene.player.follower.computer);
             Assert.InRange(At, 0.1, 0.101);
         }
+
+        scene.player.follower.computer = elsewhere;
+        scene.player.follower.SetPercent(0.99);
+        scene.Wait(0.3);
+        Assert.Same(elsewhere, scene.player.follower.computer);
+        Assert.Equal(1, At);
 
         scene.player.follower.computer = scene.track;
         scene.player.follower.SetPercent(0.9999);
