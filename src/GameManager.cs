@@ -70,10 +70,10 @@ public class GameManager : MonoBehaviour {
         if (gameState == GameStates.INGAME) {
             // Iterates over a copy because entries are removed from blockList inside the loop.
             foreach (Block b in blockList.ToList<Block>()) {
-                double playerDist = b.splineFollower.result.percent;
+                double ballPercent = b.splineFollower.result.percent;
                 // How far the player is past the ball round the loop. Rows are laid less than 0.1
                 // ahead, so 0.9 or more past is a ball ahead that wrapped past 1.
-                double passed = (player.follower.result.percent - playerDist + 1) % 1;
+                double passed = (player.follower.result.percent - ballPercent + 1) % 1;
 
                 // A ball is dropped once the player is at least half the loop past it.
                 if (passed >= 0.5f && passed < 0.9f) {
@@ -191,9 +191,9 @@ public class GameManager : MonoBehaviour {
                 Material randomlySelectedMaterial = randomColorList[i];
                 counter = 0;
                 while (counter < maxRepetitive) {
-                    GameObject balls = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity) as GameObject;
-                    balls.SetActive(true);
-                    Block ballBase = balls.GetComponent<Block>();
+                    GameObject ball = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+                    ball.SetActive(true);
+                    Block ballBase = ball.GetComponent<Block>();
 
                     // The colour type is taken from the material, so what is scored always matches
                     // what is drawn.
@@ -203,7 +203,7 @@ public class GameManager : MonoBehaviour {
                     } else if (randomlySelectedMaterial == yellowMaterial) {
                         ballBase.ballColorType = BallColorType.YELLOW;
                     }
-                    balls.GetComponent<MeshRenderer>().material = randomlySelectedMaterial;
+                    ball.GetComponent<MeshRenderer>().material = randomlySelectedMaterial;
 
                     SplineFollower follower = ballBase.splineFollower;
                     // Balls do not move on their own; they stay at the percent set below.
@@ -255,9 +255,9 @@ public class GameManager : MonoBehaviour {
                 Material randomlySelectedMaterial = randomColorList[j];
                 counter = 0;
                 while (counter < maxRepetitive) {
-                    GameObject balls = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity) as GameObject;
-                    balls.SetActive(true);
-                    Block ballBase = balls.GetComponent<Block>();
+                    GameObject ball = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+                    ball.SetActive(true);
+                    Block ballBase = ball.GetComponent<Block>();
 
                     ballBase.ballColorType = BallColorType.RED;
                     if (randomlySelectedMaterial == greenMaterial) {
@@ -265,7 +265,7 @@ public class GameManager : MonoBehaviour {
                     } else if (randomlySelectedMaterial == yellowMaterial) {
                         ballBase.ballColorType = BallColorType.YELLOW;
                     }
-                    balls.GetComponent<MeshRenderer>().material = randomlySelectedMaterial;
+                    ball.GetComponent<MeshRenderer>().material = randomlySelectedMaterial;
 
                     SplineFollower follower = ballBase.splineFollower;
                     follower.autoFollow = false;
@@ -287,12 +287,12 @@ public class GameManager : MonoBehaviour {
 
     public void checkForCollision() {
         foreach (Block b in blockList.ToList<Block>()) {
-            float otherScore = (float)b.splineFollower.result.percent;
-            float playerScore = (float)player.follower.result.percent;
-            float checkVal = otherScore - playerScore;
+            float otherPercent = (float)b.splineFollower.result.percent;
+            float playerPercent = (float)player.follower.result.percent;
+            float ahead = otherPercent - playerPercent;
 
             // Only a ball less than 0.001 ahead of the player counts as touching.
-            if (checkVal > 0 && checkVal < 0.001f) {
+            if (ahead > 0 && ahead < 0.001f) {
                 Debug.Log(" $$$ Mine is : " + myBallColorType);
                 Debug.Log(" $$$ Hit one is : " + b.ballColorType);
 
@@ -323,7 +323,7 @@ public class GameManager : MonoBehaviour {
                     // Handles one hit per call. After endGame the list is cleared and its balls
                     // destroyed, so the loop must stop here.
                     break;
-                } else if (playerScore >= otherScore + 0.10f) {
+                } else if (playerPercent >= otherPercent + 0.10f) {
                     Destroy(b.gameObject);
                     blockList.Remove(b); 
                 }

@@ -55,9 +55,9 @@ public class Player : MonoBehaviour
         }
         double percent = follower.result.percent;
         // The length is measured on the old spline, before the computer is swapped below.
-        float num = (float)follower.CalculateLength(0.0, percent);
+        float distance = (float)follower.CalculateLength(0.0, percent);
         follower.computer = fetchedComputers[UnityEngine.Random.Range(0, fetchedComputers.Count)];
-        follower.SetDistance(num, false);
+        follower.SetDistance(distance, false);
     }
 
     public void centerPlayer() {
@@ -85,9 +85,9 @@ public class Player : MonoBehaviour
             if (Math.Abs(pos.magnitude) > 0.01f)
             {
                 Vector3 move = new Vector3(pos.x * dragSpeed, 0, pos.y * dragSpeed);
-                float checkVal = pos.x * dragSpeed;
+                float unclampedOffset = pos.x * dragSpeed;
                 // Example: a 0.3 viewport drag times dragSpeed 2 gives 0.6, clamped to 0.4.
-                float offsetVal = Mathf.Clamp(checkVal, -0.4f, 0.4f);
+                float offsetVal = Mathf.Clamp(unclampedOffset, -0.4f, 0.4f);
                 follower.motion.offset = new Vector2(offsetVal, 0.44f);
             }
         }
