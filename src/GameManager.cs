@@ -191,7 +191,7 @@ public class GameManager : MonoBehaviour {
                 Material randomlySelectedMaterial = randomColorList[i];
                 counter = 0;
                 while (counter < maxRepetitive) {
-                    GameObject ball = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+                    GameObject ball = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity);
                     ball.SetActive(true);
                     Block ballBase = ball.GetComponent<Block>();
 
@@ -255,7 +255,7 @@ public class GameManager : MonoBehaviour {
                 Material randomlySelectedMaterial = randomColorList[j];
                 counter = 0;
                 while (counter < maxRepetitive) {
-                    GameObject ball = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity) as GameObject;
+                    GameObject ball = Instantiate(ballOnRoadPrefab, Vector2.zero, Quaternion.identity);
                     ball.SetActive(true);
                     Block ballBase = ball.GetComponent<Block>();
 
@@ -298,8 +298,6 @@ public class GameManager : MonoBehaviour {
 
                 Debug.Log(" $$$ player.follower.offset.x : " + player.follower.offset.x);
                 Debug.Log(" $$$ b.splineFollower.offset.x : " + b.splineFollower.offset.x);
-
-                float v3Distance = Vector3.Distance(b.transform.position, player.transform.position);
 
                 float playerOffsetX = player.follower.offset.x;
                 float otherOffsetX = b.splineFollower.offset.x;

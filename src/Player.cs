@@ -84,7 +84,6 @@ public class Player : MonoBehaviour
             Vector3 pos = Camera.main.ScreenToViewportPoint(Input.mousePosition - dragOrigin);
             if (Math.Abs(pos.magnitude) > 0.01f)
             {
-                Vector3 move = new Vector3(pos.x * dragSpeed, 0, pos.y * dragSpeed);
                 float unclampedOffset = pos.x * dragSpeed;
                 // Example: a 0.3 viewport drag times dragSpeed 2 gives 0.6, clamped to 0.4.
                 float offsetVal = Mathf.Clamp(unclampedOffset, -0.4f, 0.4f);
